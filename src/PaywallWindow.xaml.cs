@@ -21,7 +21,7 @@ public partial class PaywallWindow : Window
     /// </summary>
     private void OnBuy(object sender, RoutedEventArgs e)
     {
-        try { Process.Start(new ProcessStartInfo("https://buy.example/smails") { UseShellExecute = true }); } catch { }
+        try { Process.Start(new ProcessStartInfo(LicenseManager.PurchaseUrl) { UseShellExecute = true }); } catch { }
     }
 
     private void OnKeyChanged(object sender, TextChangedEventArgs e)
@@ -31,19 +31,28 @@ public partial class PaywallWindow : Window
         ActivateButton.IsEnabled = !string.IsNullOrWhiteSpace(KeyBox.Text);
     }
 
+    /// <summary>
+    /// async void because it is a WPF event handler. SetBusy locks the inputs during the await, so
+    /// a second click or an edit to the key cannot start another activation.
+    /// </summary>
     private async void OnActivate(object sender, RoutedEventArgs e)
     {
         // Disables the key box and buttons so the key cannot change while activation is in flight.
         SetBusy(true);
         var activated = await _license.ActivateAsync(KeyBox.Text);
         SetBusy(false);
-        // Setting DialogResult closes the dialog. On failure it stays open and shows the error.
+        // Setting DialogResult closes the dialog and returns true to the caller. On failure the
+        // window stays open and shows the error until the key text changes.
         if (activated) DialogResult = true;
         else ErrorText.Visibility = Visibility.Visible;
     }
 
     private void OnNotNow(object sender, RoutedEventArgs e) => DialogResult = false;
 
+    /// <summary>
+    /// The Activate button re-applies the same non-blank rule as OnKeyChanged, so leaving the busy
+    /// state never enables it for an empty key.
+    /// </summary>
     private void SetBusy(bool busy)
     {
         Spinner.Visibility = busy ? Visibility.Visible : Visibility.Collapsed;

@@ -24,10 +24,14 @@ public static class DefaultMailClient
 
     // 1. The ProgID — how to launch the app for a mailto link. The quotes keep an
     //    address with spaces or a '+' intact.
+    // HKCU\Software\Classes\Smails.Mailto\shell\open\command
     using (var progId = Registry.CurrentUser.CreateSubKey(@"Software\Classes\Smails.Mailto"))
     {
       // The empty value name sets the key's default value.
       progId.SetValue("", "URL:MailTo Protocol");
+      // An empty "URL Protocol" value marks the ProgID as a URL scheme handler. The command
+      // passes the mailto URL as %1, quoted so that spaces in the URL or the exe path
+      // survive.
       progId.SetValue("URL Protocol", "");   // the marker that makes it handle URI schemes at all
       using var command = progId.CreateSubKey(@"shell\open\command");
       // Windows substitutes the whole mailto URL for %1.
@@ -35,6 +39,8 @@ public static class DefaultMailClient
     }
 
     // 2. Capabilities — what the app can claim to handle.
+    // HKCU\Software\Smails\Capabilities (ApplicationName/Description +
+    // URLAssociations -> mailto -> Smails.Mailto)
     using (var capabilities = Registry.CurrentUser.CreateSubKey(@"Software\Smails\Capabilities"))
     {
       capabilities.SetValue("ApplicationName", "Smails");
@@ -45,6 +51,7 @@ public static class DefaultMailClient
     }
 
     // 3. RegisteredApplications — points Windows at the Capabilities above.
+    // HKCU\Software\RegisteredApplications\Smails -> Software\Smails\Capabilities
     using (var registered = Registry.CurrentUser.CreateSubKey(@"Software\RegisteredApplications"))
     {
       // The value is the Capabilities path from step 2, and the two must stay in sync.
@@ -52,6 +59,9 @@ public static class DefaultMailClient
     }
 
     // Opened only after every key is written, so Smails is already listed when the page appears.
+    // Per-user default-app choice can't be set programmatically on
+    // Windows 10+ (UserChoice is hash-protected). Open the Settings page
+    // for the user to pick Smails. Safe no-op if it can't be launched.
     try { Process.Start(new ProcessStartInfo("ms-settings:defaultapps") { UseShellExecute = true }); }
     catch { /* no shell surface — the user can still reach it from Settings themselves */ }
   }

@@ -4,8 +4,15 @@ namespace Smails.Services;
 
 public static class ImageSaver
 {
+  /// <summary>
+  /// Parses <c>data:&lt;mime&gt;;base64,&lt;bytes&gt;</c>. Returns null when
+  /// the input isn't a decodable data URL, so callers can skip cleanly
+  /// instead of throwing.
+  /// </summary>
   public static (byte[] Data, string Name)? DecodeDataUrl(string dataUrl)
   {
+    // The result is null rather than an exception for anything that is not data:, has no
+    // comma, is not valid base64, or decodes to zero bytes.
     if (string.IsNullOrEmpty(dataUrl) || !dataUrl.StartsWith("data:")) return null;
 
     var comma = dataUrl.IndexOf(',');
@@ -50,6 +57,10 @@ public static class ImageSaver
     catch { return null; }
   }
 
+  /// <summary>
+  /// Picks a file extension from the data:-URL MIME type, falling back to the
+  /// payload's magic bytes, and finally to ".jpg".
+  /// </summary>
   private static string Ext(string meta, byte[] data)
   {
     var m = meta.ToLowerInvariant();

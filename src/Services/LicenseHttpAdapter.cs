@@ -9,6 +9,13 @@ namespace Smails.Services;
 /// <summary>
 /// Decorates LicenseSeat's transport so licence requests can be traced to a file.
 ///
+/// Decorator around the SDK's <see cref="IHttpClientAdapter"/> that trims the
+/// telemetry block of outgoing POST bodies and, when the tracing environment
+/// variable is set, appends every request/response to a diagnostic file.
+/// Activate with:
+///
+/// <code>SMAILS_LICENSE_TRACE=%TEMP%\smails_license.log</code>
+///
 /// Records method, URL, status, and request and response bodies with licence keys masked.
 ///
 /// Off unless SMAILS_LICENSE_TRACE names a file, so the hot path is one null check.
@@ -26,6 +33,7 @@ public sealed class LicenseHttpAdapter : IHttpClientAdapter, IDisposable
     var path = Environment.GetEnvironmentVariable(TraceEnvironmentVariable);
     // Read once at construction. Changing the variable later affects only adapters created
     // afterwards.
+    // A blank value counts as unset, so tracing stays off and nothing is written to disk.
     _tracePath = string.IsNullOrWhiteSpace(path) ? null : path;
   }
 
@@ -48,6 +56,8 @@ public sealed class LicenseHttpAdapter : IHttpClientAdapter, IDisposable
 
   /// <summary>
   /// Forwards disposal to the inner adapter when it implements IDisposable.
+  /// This also disposes the inner adapter it wraps, so the inner adapter must not be shared
+  /// elsewhere.
   /// </summary>
   public void Dispose() => (_inner as IDisposable)?.Dispose();
 
@@ -78,6 +88,8 @@ public sealed class LicenseHttpAdapter : IHttpClientAdapter, IDisposable
     return LicenseKeyField.Replace(json, "\"$1\":\"***\"");
   }
 
+  // This masks only quoted string values of the listed field names. Non-string values and other
+  // field names pass through unchanged.
   private static readonly Regex LicenseKeyField = new(
       "\"(license_key|licenseKey|activation_key|activationKey|key|token)\"\\s*:\\s*\"[^\"]*\"",
       RegexOptions.Compiled);

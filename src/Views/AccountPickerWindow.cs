@@ -13,6 +13,8 @@ namespace Smails.Views;
 /// <summary>
 /// "Send from" chooser. Keyboard-first: number keys pick instantly, Enter
 /// confirms the highlighted row, Escape cancels.
+/// Keyboard-driven picker. Digits 1–9 choose a row directly and Enter chooses the highlighted row.
+/// Only the first nine accounts are shown, one per digit key.
 /// </summary>
 public sealed class AccountPickerWindow : Window
 {
@@ -33,6 +35,8 @@ public sealed class AccountPickerWindow : Window
   public AccountPickerWindow(IReadOnlyList<Account> mailAccounts, string recipients, Guid? defaultId)
   {
     // Shortcuts only go to 9; never render a 10th row without a shortcut.
+    // The list is capped at nine to match the D1–D9 and NumPad1–9 shortcuts. Accounts past the
+    // ninth cannot be picked here.
     _accounts = mailAccounts.Take(9).ToList();
     // FindIndex returns -1 when defaultId is null or not among the first nine, so the first row is
     // highlighted instead.
@@ -42,7 +46,8 @@ public sealed class AccountPickerWindow : Window
     WindowStyle = WindowStyle.ToolWindow;
     ResizeMode = ResizeMode.NoResize;
     SizeToContent = SizeToContent.WidthAndHeight;
-    WindowStartupLocation = WindowStartupLocation.CenterOwner;
+    // Opened at a mailto start, before any window it could belong to.
+    WindowStartupLocation = WindowStartupLocation.CenterScreen;
     ShowInTaskbar = false;
     Background = new SolidColorBrush(Color.FromRgb(36, 36, 39));
 
@@ -80,6 +85,8 @@ public sealed class AccountPickerWindow : Window
 
     Content = panel;
     // Rows exist only after MakeRow has run, so the initial highlight is applied last.
+    // The highlight is applied only after MakeRow has filled _rows, because UpdateHighlight
+    // walks that list.
     UpdateHighlight();
   }
 
@@ -149,6 +156,10 @@ public sealed class AccountPickerWindow : Window
           : Brushes.Transparent;
   }
 
+  /// <summary>
+  /// The bounds check makes a digit key beyond the row count do nothing. For example, pressing 5
+  /// with three accounts leaves the dialog open.
+  /// </summary>
   private void Choose(int index)
   {
     // Ignores digits past the last row, for example 7 when there are three accounts.
@@ -165,6 +176,8 @@ public sealed class AccountPickerWindow : Window
   protected override void OnKeyDown(KeyEventArgs e)
   {
     // D1–D9 and NumPad1–9. Both gestures exist because people use both.
+    // Key.D1 through Key.D9 are consecutive enum values, so the subtraction gives a
+    // zero-based row. For example, D3 - D1 = 2.
     if (e.Key >= Key.D1 && e.Key <= Key.D9) { Choose(e.Key - Key.D1); e.Handled = true; }
     else if (e.Key >= Key.NumPad1 && e.Key <= Key.NumPad9) { Choose(e.Key - Key.NumPad1); e.Handled = true; }
 
@@ -175,6 +188,8 @@ public sealed class AccountPickerWindow : Window
     else if (e.Key == Key.Up)
     {
       // Wraps from the top row to the bottom. With four rows, 0 goes to (0 - 1 + 4) % 4 = 3.
+      // Adding Count before the modulo keeps the result non-negative, so Up from row 0 wraps
+      // to the last row.
       _highlighted = (_highlighted - 1 + _accounts.Count) % _accounts.Count;
       UpdateHighlight();
       e.Handled = true;
@@ -201,6 +216,7 @@ public sealed class AccountPickerWindow : Window
       Color.FromRgb(142, 36, 170), Color.FromRgb(0, 131, 151),
       Color.FromRgb(232, 113, 10), Color.FromRgb(95, 99, 104),
     };
+    // C# % keeps the sign of the dividend, so the double modulo maps negative seeds into range.
     // For example, seed -3 gives (-3 % 8 + 8) % 8 = 5, and seed 10 gives 2.
     return palette[(seed % palette.Length + palette.Length) % palette.Length];
   }
