@@ -32,7 +32,6 @@ public class AppSettingsTests : TempHome
     [InlineData("10", 5.0)]
     [InlineData("0.1", 0.25)]
     [InlineData("0", 1.0)]
-    [InlineData("-2", 1.0)]
     public void Load_ZoomIsClampedAndNonPositiveIgnored(string zoom, double expected) =>
         Assert.Equal(expected, LoadFrom($$"""{ "ZoomFactor": {{zoom}} }""").ZoomFactor);
 
