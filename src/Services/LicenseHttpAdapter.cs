@@ -7,8 +7,6 @@ using LicenseSeat;
 namespace Smails.Services;
 
 /// <summary>
-/// Decorates LicenseSeat's transport so licence requests can be traced to a file.
-///
 /// Decorator around the SDK's <see cref="IHttpClientAdapter"/> that trims the
 /// telemetry block of outgoing POST bodies and, when the tracing environment
 /// variable is set, appends every request/response to a diagnostic file.

@@ -13,7 +13,6 @@ namespace Smails.Views;
 /// <summary>
 /// "Send from" chooser. Keyboard-first: number keys pick instantly, Enter
 /// confirms the highlighted row, Escape cancels.
-/// Keyboard-driven picker. Digits 1–9 choose a row directly and Enter chooses the highlighted row.
 /// Only the first nine accounts are shown, one per digit key.
 /// </summary>
 public sealed class AccountPickerWindow : Window
@@ -34,7 +33,6 @@ public sealed class AccountPickerWindow : Window
   /// <param name="defaultId">The remembered choice, highlighted when the user continues.</param>
   public AccountPickerWindow(IReadOnlyList<Account> mailAccounts, string recipients, Guid? defaultId)
   {
-    // Shortcuts only go to 9; never render a 10th row without a shortcut.
     // The list is capped at nine to match the D1–D9 and NumPad1–9 shortcuts. Accounts past the
     // ninth cannot be picked here.
     _accounts = mailAccounts.Take(9).ToList();
@@ -84,7 +82,6 @@ public sealed class AccountPickerWindow : Window
     });
 
     Content = panel;
-    // Rows exist only after MakeRow has run, so the initial highlight is applied last.
     // The highlight is applied only after MakeRow has filled _rows, because UpdateHighlight
     // walks that list.
     UpdateHighlight();
@@ -187,7 +184,6 @@ public sealed class AccountPickerWindow : Window
 
     else if (e.Key == Key.Up)
     {
-      // Wraps from the top row to the bottom. With four rows, 0 goes to (0 - 1 + 4) % 4 = 3.
       // Adding Count before the modulo keeps the result non-negative, so Up from row 0 wraps
       // to the last row.
       _highlighted = (_highlighted - 1 + _accounts.Count) % _accounts.Count;
